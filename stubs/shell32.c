@@ -6,7 +6,7 @@
 #include <string.h>
 #include <sys/stat.h>
 
-#define CSIDL_COMMON_PROGRAMS 0x17
+#define CSIDL_COMMON_STARTMENU 0x16
 #define SHGFI_SMALLICON 0x1
 #define SHGFI_ICON 0x100
 #define PixelFormat32bppARGB 0x26200A
@@ -47,13 +47,13 @@ static int Exists(const char *path)
     return path != NULL && stat(path, &info) == 0;
 }
 
-/* The common Programs folder is $COMMON_PROGRAMS, else /usr/share/applications */
+/* The common Start Menu folder is $COMMON_STARTMENU, else /usr/share/applications */
 int SHGetSpecialFolderPath(void *hwnd, char *path, int folder, int create)
 {
-    const char *programs = getenv("COMMON_PROGRAMS");
-    if (folder != CSIDL_COMMON_PROGRAMS)
+    const char *startMenu = getenv("COMMON_STARTMENU");
+    if (folder != CSIDL_COMMON_STARTMENU)
         return 0;
-    strcpy(path, programs != NULL ? programs : "/usr/share/applications");
+    strcpy(path, startMenu != NULL ? startMenu : "/usr/share/applications");
     return 1;
 }
 

@@ -199,7 +199,7 @@ namespace FastStartMenu
                 {
                     string iconlocation = Environment.ExpandEnvironmentVariables(shortcut.IconPath);
                     if (File.Exists(iconlocation))
-                        return UseExtractIcon(shortcut.IconPath, shortcut.IconIndex);
+                        return UseExtractIcon(iconlocation, shortcut.IconIndex);
                 }
                 return GetFileIcon(shortcut.Path);
             }

@@ -151,7 +151,8 @@ namespace FastStartMenu
                     Region[] regions = _graphics.MeasureCharacterRanges(itemText, _menuItemsFont, bounds, sf);
                     foreach (Region r in regions)
                     {
-                        _graphics.FillRegion(_matchBrush, r);
+                        using (r)
+                            _graphics.FillRegion(_matchBrush, r);
                     }
                 }
                 
@@ -181,7 +182,7 @@ namespace FastStartMenu
                     SizeF itemSize = _graphics.MeasureString(item, _menuItemsFont, _clientRectangle.Width - 310 - 5);
                     y -= (int)(itemSize.Height + 1);
                     _graphics.DrawString(item, _menuItemsFont, _normalTextBrush,
-                        new RectangleF(310, y, _clientRectangle.Width - 315, itemSize.Height + 1));
+                        new RectangleF(_clientRectangle.X + 310, y, _clientRectangle.Width - 315, itemSize.Height + 1));
                     if (bullet != null)
                         _graphics.DrawImage(bullet, new Rectangle(_clientRectangle.X + 305, y + 5, 5, 5),
                             new Rectangle(0, 0, 5, 5), GraphicsUnit.Pixel);

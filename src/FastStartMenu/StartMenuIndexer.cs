@@ -22,7 +22,7 @@ namespace FastStartMenu
         public void Index(Action<double> progressReport)
         {
             var allUsersPath = new StringBuilder(2048);
-            NativeMethods.SHGetSpecialFolderPath(IntPtr.Zero, allUsersPath, 0x17, 0);
+            NativeMethods.SHGetSpecialFolderPath(IntPtr.Zero, allUsersPath, 0x16, 0);
             string allUsersPathStr = allUsersPath.ToString();
             string thisUserPath = Environment.GetFolderPath(Environment.SpecialFolder.StartMenu);
             var folders = new List<KeyValuePair<string, int>>();
@@ -78,6 +78,7 @@ namespace FastStartMenu
 
         private void DeleteStartMenuItem(string fullPath)
         {
+            lock (Enteries)
             for (int i = 0; i < Enteries.Count; i++)
             {
                 if (Enteries[i].FullPath == fullPath)
@@ -95,7 +96,8 @@ namespace FastStartMenu
             item.Name = Path.GetFileNameWithoutExtension(fullPath).Normalize(NormalizationForm.FormC);
             item.Key = ToKey(item.Name);
             item.StartOfRelativePath = startOfPath;
-            Enteries.Add(item);
+            lock (Enteries)
+                Enteries.Add(item);
         }
 
         private FileSystemWatcher UserMenuWatcher;
@@ -109,6 +111,7 @@ namespace FastStartMenu
             {
                 normalized[i] = ToKey(words[i].Normalize(NormalizationForm.FormC));
             }
+            lock (Enteries)
             foreach (var item in Enteries)
             {
                 var found = true;

@@ -164,7 +164,8 @@ namespace FastStartMenu
 					stringFormat.SetMeasurableCharacterRanges(highlite);
 					Region[] regions = _graphics.MeasureCharacterRanges(itemText, _menuItemsFont, textDrawArea, stringFormat);
 					foreach (Region region in regions)
-						_graphics.FillRegion(_matchBrush, region);
+						using (region)
+							_graphics.FillRegion(_matchBrush, region);
 				}
 				_graphics.DrawString(itemText, _menuItemsFont, selected ? _selectedTextBrush : _normalTextBrush, textDrawArea, stringFormat);
 			}
@@ -179,8 +180,10 @@ namespace FastStartMenu
 			Region footerRegion = _bottomPanelRenderer.GetBackgroundRegion(_graphics, new Rectangle(_clientRectangle.X, _clientRectangle.Y + _clientRectangle.Height - _bottomHeight, _clientRectangle.Width, _bottomHeight));
 			if (_extended)
 			{
-				footerRegion.Union(_headerRenderer.GetBackgroundRegion(_graphics, _headerArea));
-				footerRegion.Union(_menuRenderer.GetBackgroundRegion(_graphics, _menuArea));
+				using (Region headerRegion = _headerRenderer.GetBackgroundRegion(_graphics, _headerArea))
+					footerRegion.Union(headerRegion);
+				using (Region menuRegion = _menuRenderer.GetBackgroundRegion(_graphics, _menuArea))
+					footerRegion.Union(menuRegion);
 			}
 			toUpdate.Region = footerRegion;
 		}
@@ -209,7 +212,7 @@ namespace FastStartMenu
 				{
 					SizeF detailsStringSize = _graphics.MeasureString(details[detailsPos], _menuItemsFont, _clientRectangle.Width - 315);
 					currentHeight -= (int)(detailsStringSize.Height + 1);
-					_graphics.DrawString(details[detailsPos], _menuItemsFont, _normalTextBrush, new RectangleF(310, currentHeight, _clientRectangle.Width - 315, detailsStringSize.Height + 1));
+					_graphics.DrawString(details[detailsPos], _menuItemsFont, _normalTextBrush, new RectangleF(_clientRectangle.X + 310, currentHeight, _clientRectangle.Width - 315, detailsStringSize.Height + 1));
 					if (bullet != null)
 						_graphics.DrawImage(bullet, new Rectangle(_clientRectangle.X + 305, currentHeight + 5, 5, 5),new Rectangle(0,0,5,5),GraphicsUnit.Pixel);
 				}

@@ -44,7 +44,10 @@ namespace MultiTimer.ConfigProviders
             {
                 if (piece.Length > 0)
                 {
+                    RegistryKey parent = key;
                     key = key.OpenSubKey(piece, true);
+                    if (parent != Registry.CurrentUser)
+                        parent.Close();
                     if (key == null)
                         break;
                 }
@@ -65,6 +68,11 @@ namespace MultiTimer.ConfigProviders
                     key.SetValue(valueName, value);
                 else
                     Registry.SetValue("HKEY_CURRENT_USER" + _registryPath, valueName, value);
+            }
+            finally
+            {
+                if (key != null)
+                    key.Close();
             }
         }
         #endregion
