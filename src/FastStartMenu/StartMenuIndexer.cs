@@ -8,7 +8,7 @@ namespace FastStartMenu
 {
     class StartMenuIndexer
     {
-        List<StartMenuItem> Enteries = new List<StartMenuItem>();
+        List<StartMenuItem> Entries = new List<StartMenuItem>();
         Dictionary<object, int> StartOfFullPath = new Dictionary<object, int>();
         private static class NativeMethods
         {
@@ -78,12 +78,12 @@ namespace FastStartMenu
 
         private void DeleteStartMenuItem(string fullPath)
         {
-            lock (Enteries)
-            for (int i = 0; i < Enteries.Count; i++)
+            lock (Entries)
+            for (int i = 0; i < Entries.Count; i++)
             {
-                if (Enteries[i].FullPath == fullPath)
+                if (Entries[i].FullPath == fullPath)
                 {
-                    Enteries.RemoveAt(i);
+                    Entries.RemoveAt(i);
                     break;
                 }
             }
@@ -96,8 +96,8 @@ namespace FastStartMenu
             item.Name = Path.GetFileNameWithoutExtension(fullPath).Normalize(NormalizationForm.FormC);
             item.Key = ToKey(item.Name);
             item.StartOfRelativePath = startOfPath;
-            lock (Enteries)
-                Enteries.Add(item);
+            lock (Entries)
+                Entries.Add(item);
         }
 
         private FileSystemWatcher UserMenuWatcher;
@@ -111,8 +111,8 @@ namespace FastStartMenu
             {
                 normalized[i] = ToKey(words[i].Normalize(NormalizationForm.FormC));
             }
-            lock (Enteries)
-            foreach (var item in Enteries)
+            lock (Entries)
+            foreach (var item in Entries)
             {
                 var found = true;
                 item.SearchTermsRanges = new CharacterRange[normalized.Length];
@@ -154,11 +154,11 @@ namespace FastStartMenu
 
         private void IndexPath(string path, int startOfRelativePath)
         {
-            foreach (var subDir in Directory.GetFiles(path))
+            foreach (var file in Directory.GetFiles(path))
             {
-                if ((File.GetAttributes(subDir) & FileAttributes.Hidden) != 0)
+                if ((File.GetAttributes(file) & FileAttributes.Hidden) != 0)
                     continue;// hidden
-                CreateStartMenuItemFor(subDir, startOfRelativePath);
+                CreateStartMenuItemFor(file, startOfRelativePath);
             }
         }
     }
