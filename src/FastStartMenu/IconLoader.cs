@@ -142,7 +142,7 @@ namespace FastStartMenu
         {
             NativeMethods.SHFILEINFO info = new NativeMethods.SHFILEINFO();
             NativeMethods.SHGetFileInfo(name, 0, ref info, (uint)Marshal.SizeOf(info),
-                (uint)(NativeMethods.SHGFI_ICON | flags));
+                NativeMethods.SHGFI_ICON | flags);
             return HandleToIcon(info.hIcon);
         }
 
@@ -216,11 +216,11 @@ namespace FastStartMenu
                 + @"\" + randomString.Substring(11, 8) + @"." + randomString.Substring(19, 3);
 
             // This is *REALLY* ugly! but location of folder other than local appdata !
-            string connectApps = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            string[] pieces = connectApps.Split('\\');
-            string path2 = string.Join(@"\", pieces, 0, pieces.Length - 1);
+            string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            string[] pieces = localAppData.Split('\\');
+            string localAppDataParent = string.Join(@"\", pieces, 0, pieces.Length - 1);
 
-            string winfxDir = Path.Combine(Path.Combine(path2, @"Apps\2.0"), localRandomString);
+            string winfxDir = Path.Combine(Path.Combine(localAppDataParent, @"Apps\2.0"), localRandomString);
             if (!Directory.Exists(winfxDir))
                 return null;
 
@@ -231,10 +231,10 @@ namespace FastStartMenu
             if (match.Groups.Count != 3)
                 return null;
 
-            string name2 = match.Groups[1].Captures[0].Value;
+            string appName = match.Groups[1].Captures[0].Value;
             string token = match.Groups[2].Captures[0].Value;
-            string match1 = name2.Substring(0, 4) + @"..tion_" + token + @"*";
-            foreach (string dir in Directory.GetDirectories(winfxDir, match1))
+            string appFolderPattern = appName.Substring(0, 4) + @"..tion_" + token + @"*";
+            foreach (string dir in Directory.GetDirectories(winfxDir, appFolderPattern))
             {
                 string[] files = Directory.GetFiles(dir, "*.ico");
                 if (files.Length > 0)
