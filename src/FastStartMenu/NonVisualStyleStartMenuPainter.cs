@@ -85,19 +85,18 @@ namespace FastStartMenu
         }
         public override void DrawHeader(Icon headerIcon, string headerText, string hintText)
         {
-            SizeF fontSize = _graphics.MeasureString(headerText, _headerFont, _clientRectangle.Width);
             _graphics.FillRectangle(_headerBackgroundBrush, _headerArea);
             Draw3DRect(_headerArea);
             _graphics.DrawIcon(headerIcon, new Rectangle(_clientRectangle.X + 9, _clientRectangle.Y + 9, 32, 32));
 
-            using (Font font2 = new Font("Times New Roman", 12))
+            using (Font nameFont = new Font("Times New Roman", 12))
             {
-                _graphics.DrawString(headerText, font2, _headerTextBrush, new PointF(_clientRectangle.X + 45, _clientRectangle.Y + 9));
+                _graphics.DrawString(headerText, nameFont, _headerTextBrush, new PointF(_clientRectangle.X + 45, _clientRectangle.Y + 9));
             }
 
-            using (Font font3 = new Font("Tahoma", 8))
+            using (Font hintFont = new Font("Tahoma", 8))
             {
-                _graphics.DrawString(hintText, font3, _headerTextBrush, new PointF(_clientRectangle.X + 45 + 2, _clientRectangle.Y + 9 + 18));
+                _graphics.DrawString(hintText, hintFont, _headerTextBrush, new PointF(_clientRectangle.X + 45 + 2, _clientRectangle.Y + 9 + 18));
             }
         }
 
@@ -111,12 +110,12 @@ namespace FastStartMenu
 
         public override void DrawMenuBackground()
         {
-            Rectangle outer = new Rectangle(_menuArea.X, _menuArea.Y, 300, _menuArea.Height);
-            Rectangle inner = new Rectangle(_menuArea.X + 300, _menuArea.Y, _menuArea.Width - 300, _menuArea.Height);
+            Rectangle leftMenuArea = new Rectangle(_menuArea.X, _menuArea.Y, 300, _menuArea.Height);
+            Rectangle rightMenuArea = new Rectangle(_menuArea.X + 300, _menuArea.Y, _menuArea.Width - 300, _menuArea.Height);
 
             _graphics.FillRectangle(_menuBackgroundBrush, _menuArea);
-            Draw3DRect(outer);
-            Draw3DRect(inner);
+            Draw3DRect(leftMenuArea);
+            Draw3DRect(rightMenuArea);
         }
 
         public override void DrawBottomPanelBackground()

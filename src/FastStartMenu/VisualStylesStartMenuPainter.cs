@@ -80,7 +80,7 @@ namespace FastStartMenu
 			_menuRightSideRenderer = new VisualStyleRenderer(VisualStyleElement.StartPanel.PlaceList.Normal);
 		}
 
-		#region ISearchResultsPainter Members
+		#region StartMenuPainter Members
 
     /// <summary>
     /// Dispose resources
@@ -102,7 +102,6 @@ namespace FastStartMenu
     /// <param name="hintText">Hint for next step</param>
 		public override void DrawHeader(Icon headerIcon, string headerText, string hintText)
 		{
-			Size headerTextSize = _headerRenderer.GetTextExtent(_graphics, headerText, TextFormatFlags.Default).Size;
 			_headerRenderer.DrawBackground(_graphics, _headerArea);
 			_helperImageList32.Images.Clear();
 			_helperImageList32.Images.Add(headerIcon);
