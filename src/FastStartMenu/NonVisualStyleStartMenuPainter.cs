@@ -44,16 +44,16 @@ namespace FastStartMenu
                 _clientRectangle.Width, _clientRectangle.Height - _headerHeight - _bottomHeight);
 
 
-            Color c = SystemColors.Highlight;
-            HLSRGB hls = new HLSRGB(c);
+            Color matchColor = SystemColors.Highlight;
+            HLSRGB hls = new HLSRGB(matchColor);
             if (hls.Luminance > 0.5)
                 hls.DarkenColor(0.3f);
             else
                 hls.LightenColor(0.3f);
-            c = hls.Color;
+            matchColor = hls.Color;
 
             _normalTextBrush = new SolidBrush(SystemColors.MenuText);
-            _matchBrush = new SolidBrush(c);
+            _matchBrush = new SolidBrush(matchColor);
             _selectedTextBrush = new SolidBrush(SystemColors.HighlightText);
             _menuItemsFont = new Font("Tahoma", iconSize >= 32 ? 14 : 10, GraphicsUnit.Pixel);
 
