@@ -19,9 +19,9 @@ namespace MultiTimer.ConfigProviders
             string value = (string)Registry.GetValue("HKEY_CURRENT_USER" + _registryPath, valueName, string.Empty);
             if (String.IsNullOrEmpty(value))
             {
-                string providerValue = (string)Registry.GetValue("HKEY_LOCAL_MACHINE" + _registryPath, valueName, string.Empty);
-                if (!string.IsNullOrEmpty(providerValue))
-                    value = providerValue;
+                string localMachineValue = (string)Registry.GetValue("HKEY_LOCAL_MACHINE" + _registryPath, valueName, string.Empty);
+                if (!string.IsNullOrEmpty(localMachineValue))
+                    value = localMachineValue;
             }
 
             return value ?? string.Empty;
