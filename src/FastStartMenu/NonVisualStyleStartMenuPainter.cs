@@ -162,8 +162,7 @@ namespace FastStartMenu
         }
         public override void UpdateRegion(Form toUpdate)
         {
-            Region region = new Region(_clientRectangle);
-            toUpdate.Region = region;
+            toUpdate.Region = new Region(_clientRectangle);
         }
         public override int GetBottomPanelHeight()
         {
